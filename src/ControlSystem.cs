@@ -57,11 +57,43 @@ namespace PD_DeviceTools
         bool displayHex;
         bool panelsReady;
 
+        /// <summary>
+        /// Builds the two mirrored panels, wires the same handlers on both and registers them.
+        /// The console command "debug" turns DebugPrint on and off.
+        /// </summary>
+        public ControlSystem()
+            : base()
+        {
+            driverFilesInDirectory = new List<string>();
+
+            app = new XpanelForSmartGraphics(0x03, this);
+            app.SigChange += new SigEventHandler(app_SigChange);
+            app.OnlineStatusChange += new OnlineStatusChangeEventHandler(app_OnlineStatusChange);
+            app.SmartObjects[1].SigChange += new SmartObjectSigChangeEventHandler(irPortList_SigChange);
+            app.SmartObjects[15].SigChange += new SmartObjectSigChangeEventHandler(ircPanel_SigChange);
+            app.SmartObjects[16].SigChange += new SmartObjectSigChangeEventHandler(ircDriverListPanel_SigChange);
+            app.SmartObjects[20].SigChange += new SmartObjectSigChangeEventHandler(comPortList_SigChange);
+
+            iPadApp = new CrestronApp(0x04, this);
+            iPadApp.SigChange += new SigEventHandler(app_SigChange);
+            iPadApp.OnlineStatusChange += new OnlineStatusChangeEventHandler(app_OnlineStatusChange);
+            iPadApp.SmartObjects[1].SigChange += new SmartObjectSigChangeEventHandler(irPortList_SigChange);
+            iPadApp.SmartObjects[15].SigChange += new SmartObjectSigChangeEventHandler(ircPanel_SigChange);
+            iPadApp.SmartObjects[16].SigChange += new SmartObjectSigChangeEventHandler(ircDriverListPanel_SigChange);
+            iPadApp.SmartObjects[20].SigChange += new SmartObjectSigChangeEventHandler(comPortList_SigChange);
+
+            if (app.Register() != eDeviceRegistrationUnRegistrationResponse.Success)
+                ErrorLog.Error("XPanel failed registration. Cause: {0}", app.DeviceRegistrationFailureReason);
+            if (iPadApp.Register() != eDeviceRegistrationUnRegistrationResponse.Success)
+                ErrorLog.Error("Crestron App failed registration. Cause: {0}", iPadApp.DeviceRegistrationFailureReason);
+            panelsReady = app.Registered && iPadApp.Registered;
+
+            CrestronConsole.AddNewConsoleCommand(SetConsoleDebugging, "debug", "Turns console debugging on or off: debug on|off");
+        }
+
         public override void InitializeSystem()
         {
-            // Setup runs only when panelsReady is true. Nothing shown sets it, so
-            // base.InitializeSystem and these defaults depend on it being set elsewhere before
-            // this call.
+            // Setup runs only when the constructor registered both panels (panelsReady).
             if (panelsReady)
             {
                 base.InitializeSystem();
