@@ -99,6 +99,7 @@ namespace PD_DeviceTools
                 base.InitializeSystem();
 
                 currentIrPort = 1;
+                processorIrPort = 1;
 
                 // Each default is paired with the panel button that shows it: 9600 baud on join
                 // 69, 8 data bits on join 41, no parity on join 44, and 1 stop bit on join 46.
