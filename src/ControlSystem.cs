@@ -525,10 +525,10 @@ namespace PD_DeviceTools
                                     // caught below.
                                     if (tcpClient.ClientStatus == SocketStatus.SOCKET_STATUS_CONNECTED)
                                     {
-                                        // Each sent character is encoded as ASCII, so values from
-                                        // "\x80" to "\xFF" produced by ParseHexEscapes are sent as
-                                        // "?" rather than as the raw byte.
-                                        byte[] bytes = System.Text.Encoding.ASCII.GetBytes(tcpData);
+                                        // Each sent character is encoded as ISO-8859-1, so values
+                                        // from "\x80" to "\xFF" produced by ParseHexEscapes are sent
+                                        // as the raw byte.
+                                        byte[] bytes = System.Text.Encoding.GetEncoding(28591).GetBytes(tcpData);
                                         tcpClient.SendDataAsync(bytes, bytes.Length, SendTcpCallback);
                                     }
                                 }
@@ -1032,9 +1032,9 @@ namespace PD_DeviceTools
             {
                 if (bytesReceived > 0)
                 {
-                    // Received bytes are decoded as ASCII, so bytes above 0x7F become "?" before
-                    // they are displayed.
-                    string data = System.Text.Encoding.ASCII.GetString(client.IncomingDataBuffer, 0, bytesReceived);
+                    // Received bytes are decoded as ISO-8859-1, one character a byte, so bytes
+                    // above 0x7F keep their value, as serial data does.
+                    string data = System.Text.Encoding.GetEncoding(28591).GetString(client.IncomingDataBuffer, 0, bytesReceived);
                     ProcessTcpResponse(data);
 
                     while (client.ClientStatus == SocketStatus.SOCKET_STATUS_CONNECTED)
@@ -1043,7 +1043,7 @@ namespace PD_DeviceTools
                         if (bytesReceived <= 0)
                             break;
 
-                        data = System.Text.Encoding.ASCII.GetString(client.IncomingDataBuffer, 0, bytesReceived);
+                        data = System.Text.Encoding.GetEncoding(28591).GetString(client.IncomingDataBuffer, 0, bytesReceived);
                         ProcessTcpResponse(data);
                     }
                 }

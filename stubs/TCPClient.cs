@@ -53,7 +53,8 @@ namespace Crestron.SimplSharp.CrestronSockets
                 {
                     client = new TcpClient();
                     client.Connect(address, PortNumber);
-                    AddressClientConnectedTo = ((IPEndPoint)client.Client.RemoteEndPoint).Address.ToString();
+                    IPAddress server = ((IPEndPoint)client.Client.RemoteEndPoint).Address;
+                    AddressClientConnectedTo = (server.IsIPv4MappedToIPv6 ? server.MapToIPv4() : server).ToString();
                     SetStatus(SocketStatus.SOCKET_STATUS_CONNECTED);
                 }
                 catch (Exception)

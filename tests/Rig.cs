@@ -68,11 +68,26 @@ namespace PD_DeviceTools.Tests
             return items;
         }
 
+        /// <summary>
+        /// Waits up to 5 s for what a background thread writes.
+        /// </summary>
         public static void WaitFor(Func<bool> condition)
         {
-            for (int i = 0; i < 100 && !condition(); i++)
+            for (int i = 0; i < 100 && !Holds(condition); i++)
                 Thread.Sleep(50);
             Assert.True(condition());
+        }
+
+        static bool Holds(Func<bool> condition)
+        {
+            try
+            {
+                return condition();
+            }
+            catch (Exception)
+            {
+                return false;
+            }
         }
     }
 }
