@@ -47,14 +47,14 @@ namespace PD_DeviceTools.Tests
             using (Connect())
             {
                 Assert.Equal("TCP/IP Client Connected to - 127.0.0.1 on port - " + Port, rig.Text(10));
-            }
 
-            TcpListener closed = new TcpListener(IPAddress.Loopback, 0);
-            closed.Start();
-            rig.XPanel.Type(41, ((IPEndPoint)closed.LocalEndpoint).Port.ToString());
-            closed.Stop();
-            rig.XPanel.Press(101);
-            Rig.WaitFor(() => !rig.Bool(101) && rig.Text(10) == "");
+                TcpListener closed = new TcpListener(IPAddress.Loopback, 0);
+                closed.Start();
+                rig.XPanel.Type(41, ((IPEndPoint)closed.LocalEndpoint).Port.ToString());
+                closed.Stop();
+                rig.XPanel.Press(101);
+                Rig.WaitFor(() => !rig.Bool(101) && rig.Text(10) == "");
+            }
 
             rig.XPanel.Type(41, "abc");
             rig.XPanel.Press(101);
