@@ -961,7 +961,10 @@ namespace PD_DeviceTools
 
         void RefreshIrDriverList()
         {
-            string[] files = Crestron.SimplSharp.CrestronIO.Directory.GetFiles(@"NVRAM\IrDrivers\");
+            // A missing driver folder lists no drivers.
+            string[] files = new string[0];
+            if (Crestron.SimplSharp.CrestronIO.Directory.Exists(@"NVRAM\IrDrivers\"))
+                files = Crestron.SimplSharp.CrestronIO.Directory.GetFiles(@"NVRAM\IrDrivers\");
             driverFilesInDirectory.Clear();
             foreach (string file in files)
             {

@@ -78,6 +78,11 @@ namespace Crestron.SimplSharp.CrestronIO
             return System.IO.Directory.GetFiles(LocalPath(path)).Select(file => path + System.IO.Path.GetFileName(file)).OrderBy(file => file, StringComparer.Ordinal).ToArray();
         }
 
+        public static bool Exists(string path)
+        {
+            return System.IO.Directory.Exists(LocalPath(path));
+        }
+
         internal static string LocalPath(string path)
         {
             return path.Replace('\\', System.IO.Path.DirectorySeparatorChar);
