@@ -926,13 +926,12 @@ namespace PD_DeviceTools
             else
                 formatted = ToPrintableString(data);
 
-            // Rebuilds the current time down to the millisecond. The "hh" format below is a
-            // 12-hour clock with no AM/PM marker, so 13:05 shows as 01:05.
+            // Rebuilds the current time down to the millisecond, shown on a 24-hour clock.
             DateTime time = new DateTime(DateTime.Now.Year, DateTime.Now.Month, DateTime.Now.Day, DateTime.Now.TimeOfDay.Hours, DateTime.Now.TimeOfDay.Minutes, DateTime.Now.TimeOfDay.Seconds, DateTime.Now.TimeOfDay.Milliseconds);
 
             // The log only grows; it is cleared only by button 35. Each entry ends in a carriage
             // return, so the panel shows one received chunk per line.
-            comPortRx = comPortRx + "RX$ - " + formatted + " - " + time.ToString("hh:mm:ss.fff") + "ms\r";
+            comPortRx = comPortRx + "RX$ - " + formatted + " - " + time.ToString("HH:mm:ss.fff") + "ms\r";
             SetStringSigAction(31, comPortRx);
         }
 
@@ -1095,7 +1094,7 @@ namespace PD_DeviceTools
 
                 DateTime time = new DateTime(DateTime.Now.Year, DateTime.Now.Month, DateTime.Now.Day, DateTime.Now.TimeOfDay.Hours, DateTime.Now.TimeOfDay.Minutes, DateTime.Now.TimeOfDay.Seconds, DateTime.Now.TimeOfDay.Milliseconds);
 
-                TcpRx = TcpRx + "RX$ - " + formatted + " - " + time.ToString("hh:mm:ss.fff") + "ms\r";
+                TcpRx = TcpRx + "RX$ - " + formatted + " - " + time.ToString("HH:mm:ss.fff") + "ms\r";
                 SetStringSigAction(43, TcpRx);
             }
             catch (Exception ex)
