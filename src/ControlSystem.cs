@@ -473,8 +473,12 @@ namespace PD_DeviceTools
                                 // the failure. It defaults to "23" at startup.
                                 int portNum = int.Parse(TcpPort);
                                 // A new client is made on every connect press. The earlier
-                                // client's status handler stays attached, and the earlier client
-                                // is not disposed here.
+                                // client is let go first, so it no longer writes to the panels.
+                                if (tcpClient != null)
+                                {
+                                    tcpClient.SocketStatusChange -= Client_SocketStatusChange;
+                                    tcpClient.Dispose();
+                                }
                                 tcpClient = new TCPClient(TcpIp, portNum, 10000);
                                 tcpClient.SocketStatusChange += new TCPClientSocketStatusChangeEventHandler(Client_SocketStatusChange);
                                 tcpClient.ConnectToServerAsync(TcpConnectionCallback);
@@ -1049,7 +1053,9 @@ namespace PD_DeviceTools
                         ProcessTcpResponse(data);
                     }
                 }
-                TcpConnectionDisconnect();
+                // A client let go by a later connect press leaves the current one open.
+                if (client == tcpClient)
+                    TcpConnectionDisconnect();
             }
             catch (Exception ex)
             {

@@ -26,7 +26,7 @@ namespace Crestron.SimplSharp.CrestronSockets
     public class TCPClient
     {
         readonly string address;
-        TcpClient client;
+        readonly TcpClient client = new TcpClient();
 
         public TCPClient(string addressToConnectTo, int portNumber, int bufferSize)
         {
@@ -51,7 +51,6 @@ namespace Crestron.SimplSharp.CrestronSockets
             {
                 try
                 {
-                    client = new TcpClient();
                     client.Connect(address, PortNumber);
                     IPAddress server = ((IPEndPoint)client.Client.RemoteEndPoint).Address;
                     AddressClientConnectedTo = (server.IsIPv4MappedToIPv6 ? server.MapToIPv4() : server).ToString();
@@ -100,6 +99,15 @@ namespace Crestron.SimplSharp.CrestronSockets
             ClientStatus = SocketStatus.SOCKET_STATUS_NO_CONNECT;
             client.Close();
             SetStatus(SocketStatus.SOCKET_STATUS_NO_CONNECT);
+        }
+
+        /// <summary>
+        /// Closes the socket in whatever state it is, with no status change reported.
+        /// </summary>
+        public void Dispose()
+        {
+            ClientStatus = SocketStatus.SOCKET_STATUS_NO_CONNECT;
+            client.Close();
         }
 
         void SetStatus(SocketStatus status)
