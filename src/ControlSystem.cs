@@ -1030,7 +1030,7 @@ namespace PD_DeviceTools
         /// <summary>
         /// After the first async read, this callback keeps reading synchronously on the same thread
         /// until the socket closes or a read returns zero or less. The connection is then closed
-        /// from here.
+        /// from here, unless a later connect press has already let this client go.
         /// </summary>
         void TcpReceiveCallback(TCPClient client, int bytesReceived)
         {
@@ -1053,7 +1053,6 @@ namespace PD_DeviceTools
                         ProcessTcpResponse(data);
                     }
                 }
-                // A client let go by a later connect press leaves the current one open.
                 if (client == tcpClient)
                     TcpConnectionDisconnect();
             }
