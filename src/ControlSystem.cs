@@ -118,7 +118,7 @@ namespace PD_DeviceTools
                 SetSmartObjectItemCount(20, (ushort)ComPorts.Count);
                 for (int i = 1; i <= ComPorts.Count; i++)
                 {
-                    SetSmartObjectItemText(20, i, string.Concat("COM ", i));
+                    SetSmartObjectItemText(20, i, "COM " + i);
                 }
 
                 displayHex = false;
@@ -178,7 +178,7 @@ namespace PD_DeviceTools
                     return;
                 }
 
-                CrestronConsole.PrintLine("Rmc registered at IPID {0}", new object[1] { RmcIpid });
+                CrestronConsole.PrintLine("Rmc registered at IPID {0}", RmcIpid);
 
                 Rmc.OnlineStatusChange += new OnlineStatusChangeEventHandler(Rmc_OnlineStatusChange);
 
@@ -332,7 +332,7 @@ namespace PD_DeviceTools
                                     SetSmartObjectItemCount(1, (ushort)Rmc.IROutputPorts.Count);
                                     for (int i = 1; i <= Rmc.IROutputPorts.Count; i++)
                                     {
-                                        SetSmartObjectItemText(1, i, string.Concat("IR Port ", i));
+                                        SetSmartObjectItemText(1, i, "IR Port " + i);
                                     }
                                     SelectIrPort(currentIrPort);
                                 }
@@ -342,7 +342,7 @@ namespace PD_DeviceTools
                                 SetSmartObjectItemCount(1, (ushort)IROutputPorts.Count);
                                 for (int i = 1; i <= IROutputPorts.Count; i++)
                                 {
-                                    SetSmartObjectItemText(1, i, string.Concat("IR Port ", i));
+                                    SetSmartObjectItemText(1, i, "IR Port " + i);
                                 }
                                 SelectIrPort(processorIrPort);
                             }
@@ -930,8 +930,8 @@ namespace PD_DeviceTools
             else
                 formatted = ToPrintableString(data);
 
-            // Rebuilds the current time down to the millisecond, shown on a 24-hour clock.
-            DateTime time = new DateTime(DateTime.Now.Year, DateTime.Now.Month, DateTime.Now.Day, DateTime.Now.TimeOfDay.Hours, DateTime.Now.TimeOfDay.Minutes, DateTime.Now.TimeOfDay.Seconds, DateTime.Now.TimeOfDay.Milliseconds);
+            // The current time down to the millisecond, shown on a 24-hour clock.
+            DateTime time = DateTime.Now;
 
             // The log only grows; it is cleared only by button 35. Each entry ends in a carriage
             // return, so the panel shows one received chunk per line.
@@ -1097,7 +1097,7 @@ namespace PD_DeviceTools
                     }
                 }
 
-                DateTime time = new DateTime(DateTime.Now.Year, DateTime.Now.Month, DateTime.Now.Day, DateTime.Now.TimeOfDay.Hours, DateTime.Now.TimeOfDay.Minutes, DateTime.Now.TimeOfDay.Seconds, DateTime.Now.TimeOfDay.Milliseconds);
+                DateTime time = DateTime.Now;
 
                 TcpRx = TcpRx + "RX$ - " + formatted + " - " + time.ToString("HH:mm:ss.fff") + "ms\r";
                 SetStringSigAction(43, TcpRx);
