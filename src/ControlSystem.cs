@@ -23,10 +23,10 @@ namespace PD_DeviceTools
     /// </summary>
     public class ControlSystem : CrestronControlSystem
     {
-        readonly XpanelForSmartGraphics app;
+        readonly XpanelForSmartGraphics xPanel;
         readonly CrestronApp iPadApp;
 
-        string xPanelName;
+        string processorName;
 
         ushort processorIrPort;
         ushort currentComPort;
@@ -66,27 +66,27 @@ namespace PD_DeviceTools
         {
             driverFilesInDirectory = new List<string>();
 
-            app = new XpanelForSmartGraphics(0x03, this);
-            app.SigChange += new SigEventHandler(app_SigChange);
-            app.OnlineStatusChange += new OnlineStatusChangeEventHandler(app_OnlineStatusChange);
-            app.SmartObjects[1].SigChange += new SmartObjectSigChangeEventHandler(irPortList_SigChange);
-            app.SmartObjects[15].SigChange += new SmartObjectSigChangeEventHandler(ircPanel_SigChange);
-            app.SmartObjects[16].SigChange += new SmartObjectSigChangeEventHandler(ircDriverListPanel_SigChange);
-            app.SmartObjects[20].SigChange += new SmartObjectSigChangeEventHandler(comPortList_SigChange);
+            xPanel = new XpanelForSmartGraphics(0x03, this);
+            xPanel.SigChange += new SigEventHandler(panel_SigChange);
+            xPanel.OnlineStatusChange += new OnlineStatusChangeEventHandler(panel_OnlineStatusChange);
+            xPanel.SmartObjects[1].SigChange += new SmartObjectSigChangeEventHandler(irPortList_SigChange);
+            xPanel.SmartObjects[15].SigChange += new SmartObjectSigChangeEventHandler(irCommandList_SigChange);
+            xPanel.SmartObjects[16].SigChange += new SmartObjectSigChangeEventHandler(irDriverList_SigChange);
+            xPanel.SmartObjects[20].SigChange += new SmartObjectSigChangeEventHandler(comPortList_SigChange);
 
             iPadApp = new CrestronApp(0x04, this);
-            iPadApp.SigChange += new SigEventHandler(app_SigChange);
-            iPadApp.OnlineStatusChange += new OnlineStatusChangeEventHandler(app_OnlineStatusChange);
+            iPadApp.SigChange += new SigEventHandler(panel_SigChange);
+            iPadApp.OnlineStatusChange += new OnlineStatusChangeEventHandler(panel_OnlineStatusChange);
             iPadApp.SmartObjects[1].SigChange += new SmartObjectSigChangeEventHandler(irPortList_SigChange);
-            iPadApp.SmartObjects[15].SigChange += new SmartObjectSigChangeEventHandler(ircPanel_SigChange);
-            iPadApp.SmartObjects[16].SigChange += new SmartObjectSigChangeEventHandler(ircDriverListPanel_SigChange);
+            iPadApp.SmartObjects[15].SigChange += new SmartObjectSigChangeEventHandler(irCommandList_SigChange);
+            iPadApp.SmartObjects[16].SigChange += new SmartObjectSigChangeEventHandler(irDriverList_SigChange);
             iPadApp.SmartObjects[20].SigChange += new SmartObjectSigChangeEventHandler(comPortList_SigChange);
 
-            if (app.Register() != eDeviceRegistrationUnRegistrationResponse.Success)
-                ErrorLog.Error("XPanel failed registration. Cause: {0}", app.DeviceRegistrationFailureReason);
+            if (xPanel.Register() != eDeviceRegistrationUnRegistrationResponse.Success)
+                ErrorLog.Error("XPanel failed registration. Cause: {0}", xPanel.DeviceRegistrationFailureReason);
             if (iPadApp.Register() != eDeviceRegistrationUnRegistrationResponse.Success)
                 ErrorLog.Error("Crestron App failed registration. Cause: {0}", iPadApp.DeviceRegistrationFailureReason);
-            panelsReady = app.Registered && iPadApp.Registered;
+            panelsReady = xPanel.Registered && iPadApp.Registered;
 
             CrestronConsole.AddNewConsoleCommand(SetConsoleDebugging, "debug", "Turns console debugging on or off: debug on|off");
         }
@@ -126,8 +126,8 @@ namespace PD_DeviceTools
                 SetBoolSigAction(82, true);
                 SetBoolSigAction(101, false);
 
-                xPanelName = ControllerPrompt;
-                SetStringSigAction(1, xPanelName);
+                processorName = ControllerPrompt;
+                SetStringSigAction(1, processorName);
 
                 // Defaults to the Telnet port until the panel sends one on string join 41.
                 TcpPort = "23"; //Telnet Port
@@ -217,7 +217,7 @@ namespace PD_DeviceTools
             }
         }
 
-        void app_OnlineStatusChange(GenericBase currentDevice, OnlineOfflineEventArgs args)
+        void panel_OnlineStatusChange(GenericBase currentDevice, OnlineOfflineEventArgs args)
         {
             // A short pulse on join 1 tells a panel that has just come online to start its page.
             // The sleeps keep the high and low writes apart.
@@ -234,7 +234,7 @@ namespace PD_DeviceTools
         /// String joins store the text the user typed; the actions that use it come on boolean
         /// joins. Boolean actions run only on the press (true), never on the release.
         /// </summary>
-        void app_SigChange(GenericBase device, SigEventArgs args)
+        void panel_SigChange(GenericBase device, SigEventArgs args)
         {
             if (args.Event == eSigEvent.StringChange)
             {
@@ -705,7 +705,7 @@ namespace PD_DeviceTools
             }
         }
 
-        void ircPanel_SigChange(GenericBase device, SmartObjectEventArgs args)
+        void irCommandList_SigChange(GenericBase device, SmartObjectEventArgs args)
         {
             // Sig numbers 10 and below on this smart object are not command buttons. Button 11
             // maps to commandList[0].
@@ -727,7 +727,7 @@ namespace PD_DeviceTools
             }
         }
 
-        void ircDriverListPanel_SigChange(GenericBase device, SmartObjectEventArgs args)
+        void irDriverList_SigChange(GenericBase device, SmartObjectEventArgs args)
         {
             if (args.Event == eSigEvent.UShortChange && args.Sig.Name == "Item Clicked")
             {
@@ -776,31 +776,31 @@ namespace PD_DeviceTools
         /// </summary>
         void SetBoolSigAction(uint join, bool value)
         {
-            app.BooleanInput[join].BoolValue = value;
+            xPanel.BooleanInput[join].BoolValue = value;
             iPadApp.BooleanInput[join].BoolValue = value;
         }
 
         void SetStringSigAction(uint join, string value)
         {
-            app.StringInput[join].StringValue = value;
+            xPanel.StringInput[join].StringValue = value;
             iPadApp.StringInput[join].StringValue = value;
         }
 
         void SetSmartObjectItemCount(uint smartObjectId, ushort count)
         {
-            app.SmartObjects[smartObjectId].UShortInput["Set Number of Items"].UShortValue = count;
+            xPanel.SmartObjects[smartObjectId].UShortInput["Set Number of Items"].UShortValue = count;
             iPadApp.SmartObjects[smartObjectId].UShortInput["Set Number of Items"].UShortValue = count;
         }
 
         void SetSmartObjectItemSelected(uint smartObjectId, int item, bool value)
         {
-            app.SmartObjects[smartObjectId].BooleanInput["Item " + item + " Selected"].BoolValue = value;
+            xPanel.SmartObjects[smartObjectId].BooleanInput["Item " + item + " Selected"].BoolValue = value;
             iPadApp.SmartObjects[smartObjectId].BooleanInput["Item " + item + " Selected"].BoolValue = value;
         }
 
         void SetSmartObjectItemText(uint smartObjectId, int item, string text)
         {
-            app.SmartObjects[smartObjectId].StringInput["Set Item " + item + " Text"].StringValue = text;
+            xPanel.SmartObjects[smartObjectId].StringInput["Set Item " + item + " Text"].StringValue = text;
             iPadApp.SmartObjects[smartObjectId].StringInput["Set Item " + item + " Text"].StringValue = text;
         }
 
