@@ -29,10 +29,10 @@ namespace PD_DeviceTools
         string processorName;
 
         ushort processorIrPort;
-        ushort currentComPort;
+        ushort processorComPort;
         DmRmc100C Rmc;
         string RmcIpid;
-        ushort currentIrPort;
+        ushort rmcIrPort;
         IROutputPort currentIr;
 
         readonly List<string> driverFilesInDirectory;
@@ -41,7 +41,7 @@ namespace PD_DeviceTools
         ComPort CurrentComPort;
         string comPortRx;
         string comPortTx;
-        ComPort.eComBaudRates Comspec;
+        ComPort.eComBaudRates ComBaudRate;
         ComPort.eComDataBits ComDataBits;
         ComPort.eComParityType ComParityType;
         ComPort.eComStopBits ComStopBits;
@@ -98,14 +98,14 @@ namespace PD_DeviceTools
             {
                 base.InitializeSystem();
 
-                currentIrPort = 1;
+                rmcIrPort = 1;
                 processorIrPort = 1;
 
                 // Each default is paired with the panel button that shows it: 9600 baud on join
                 // 69, 8 data bits on join 41, no parity on join 44, and 1 stop bit on join 46.
                 SetStringSigAction(16, "");
 
-                Comspec = ComPort.eComBaudRates.ComspecBaudRate9600;
+                ComBaudRate = ComPort.eComBaudRates.ComspecBaudRate9600;
                 SetBoolSigAction(69, true);
                 ComDataBits = ComPort.eComDataBits.ComspecDataBits8;
                 SetBoolSigAction(41, true);
@@ -334,7 +334,7 @@ namespace PD_DeviceTools
                                     {
                                         SetSmartObjectItemText(1, i, "IR Port " + i);
                                     }
-                                    SelectIrPort(currentIrPort);
+                                    SelectIrPort(rmcIrPort);
                                 }
                             }
                             else
@@ -365,9 +365,9 @@ namespace PD_DeviceTools
                             else
                             {
                                 // Port 0 means no processor COM port has been chosen yet.
-                                if (currentComPort <= 0)
+                                if (processorComPort <= 0)
                                     return;
-                                SelectComPort(currentComPort);
+                                SelectComPort(processorComPort);
                             }
                             break;
                         }
@@ -560,77 +560,77 @@ namespace PD_DeviceTools
                                 {
                                     case 61:
                                         {
-                                            Comspec = ComPort.eComBaudRates.ComspecBaudRate300;
+                                            ComBaudRate = ComPort.eComBaudRates.ComspecBaudRate300;
                                             break;
                                         }
                                     case 62:
                                         {
-                                            Comspec = ComPort.eComBaudRates.ComspecBaudRate600;
+                                            ComBaudRate = ComPort.eComBaudRates.ComspecBaudRate600;
                                             break;
                                         }
                                     case 63:
                                         {
-                                            Comspec = ComPort.eComBaudRates.ComspecBaudRate1200;
+                                            ComBaudRate = ComPort.eComBaudRates.ComspecBaudRate1200;
                                             break;
                                         }
                                     case 64:
                                         {
-                                            Comspec = ComPort.eComBaudRates.ComspecBaudRate1800;
+                                            ComBaudRate = ComPort.eComBaudRates.ComspecBaudRate1800;
                                             break;
                                         }
                                     case 65:
                                         {
-                                            Comspec = ComPort.eComBaudRates.ComspecBaudRate2400;
+                                            ComBaudRate = ComPort.eComBaudRates.ComspecBaudRate2400;
                                             break;
                                         }
                                     case 66:
                                         {
-                                            Comspec = ComPort.eComBaudRates.ComspecBaudRate3600;
+                                            ComBaudRate = ComPort.eComBaudRates.ComspecBaudRate3600;
                                             break;
                                         }
                                     case 67:
                                         {
-                                            Comspec = ComPort.eComBaudRates.ComspecBaudRate4800;
+                                            ComBaudRate = ComPort.eComBaudRates.ComspecBaudRate4800;
                                             break;
                                         }
                                     case 68:
                                         {
-                                            Comspec = ComPort.eComBaudRates.ComspecBaudRate7200;
+                                            ComBaudRate = ComPort.eComBaudRates.ComspecBaudRate7200;
                                             break;
                                         }
                                     case 69:
                                         {
-                                            Comspec = ComPort.eComBaudRates.ComspecBaudRate9600;
+                                            ComBaudRate = ComPort.eComBaudRates.ComspecBaudRate9600;
                                             break;
                                         }
                                     case 70:
                                         {
-                                            Comspec = ComPort.eComBaudRates.ComspecBaudRate14400;
+                                            ComBaudRate = ComPort.eComBaudRates.ComspecBaudRate14400;
                                             break;
                                         }
                                     case 71:
                                         {
-                                            Comspec = ComPort.eComBaudRates.ComspecBaudRate19200;
+                                            ComBaudRate = ComPort.eComBaudRates.ComspecBaudRate19200;
                                             break;
                                         }
                                     case 72:
                                         {
-                                            Comspec = ComPort.eComBaudRates.ComspecBaudRate28800;
+                                            ComBaudRate = ComPort.eComBaudRates.ComspecBaudRate28800;
                                             break;
                                         }
                                     case 73:
                                         {
-                                            Comspec = ComPort.eComBaudRates.ComspecBaudRate38400;
+                                            ComBaudRate = ComPort.eComBaudRates.ComspecBaudRate38400;
                                             break;
                                         }
                                     case 74:
                                         {
-                                            Comspec = ComPort.eComBaudRates.ComspecBaudRate57600;
+                                            ComBaudRate = ComPort.eComBaudRates.ComspecBaudRate57600;
                                             break;
                                         }
                                     case 75:
                                         {
-                                            Comspec = ComPort.eComBaudRates.ComspecBaudRate115200;
+                                            ComBaudRate = ComPort.eComBaudRates.ComspecBaudRate115200;
                                             break;
                                         }
                                     default:
@@ -693,7 +693,7 @@ namespace PD_DeviceTools
                 {
                     // The RMC and processor IR selections are remembered separately, so that
                     // switching source restores each one's last port.
-                    currentIrPort = args.Sig.UShortValue;
+                    rmcIrPort = args.Sig.UShortValue;
                 }
                 else
                 {
@@ -760,8 +760,8 @@ namespace PD_DeviceTools
         {
             if (args.Event == eSigEvent.UShortChange && args.Sig.Name == "Item Clicked")
             {
-                currentComPort = args.Sig.UShortValue;
-                SelectComPort(currentComPort);
+                processorComPort = args.Sig.UShortValue;
+                SelectComPort(processorComPort);
                 // Throws if SelectComPort did not assign a port, for example when the item number
                 // is out of range.
                 if (CurrentComPort.Registered)
@@ -897,8 +897,8 @@ namespace PD_DeviceTools
             {
                 if (CurrentComPort != null)
                 {
-                    CurrentComPort.SetComPortSpec(Comspec, ComDataBits, ComParityType, ComStopBits, ComPort.eComProtocolType.ComspecProtocolRS232, ComPort.eComHardwareHandshakeType.ComspecHardwareHandshakeNone, ComPort.eComSoftwareHandshakeType.ComspecSoftwareHandshakeNone, false);
-                    DebugPrint("Com Spec Set to: " + Comspec + " " + ComDataBits + " " + ComParityType + " " + ComStopBits);
+                    CurrentComPort.SetComPortSpec(ComBaudRate, ComDataBits, ComParityType, ComStopBits, ComPort.eComProtocolType.ComspecProtocolRS232, ComPort.eComHardwareHandshakeType.ComspecHardwareHandshakeNone, ComPort.eComSoftwareHandshakeType.ComspecSoftwareHandshakeNone, false);
+                    DebugPrint("Com Spec Set to: " + ComBaudRate + " " + ComDataBits + " " + ComParityType + " " + ComStopBits);
                 }
             }
             catch (Exception ex)
